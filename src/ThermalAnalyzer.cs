@@ -116,7 +116,7 @@ internal class ThermalDataProcessor
 /// <summary>
 /// Implements the active analysis of thermal data
 /// </summary>
-[DtpPlugin("{6266cbdb-664f-43af-a543-77dde778ae1d}", "Thermal Analyzer", "Analyze the thermal data")]
+[DtpPlugin(Id, Name, Description)]
 public class ThermalAnalyzer : BaseAnalyzerPlugin
 {
     const string Id = "{6266cbdb-664f-43af-a543-77dde778ae1d}";
