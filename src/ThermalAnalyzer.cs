@@ -107,7 +107,7 @@ internal class ThermalDataProcessor
             _result.TemperatureInCelsius = NumericalMeasureHelper.ComputeStatistics(_allTemperatures).ToNumericalStatistics();
             // LastOrDefault gives the reading added last, so "latest" depends on the order the
             // samples arrive in, not on their timestamps.
-            _result.TemperatureInCelsius.Latest = (float?)(_allTemperatures.LastOrDefault());
+            _result.TemperatureInCelsius.Latest = _allTemperatures.LastOrDefault();
             return _result;
         }
     }
