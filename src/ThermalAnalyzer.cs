@@ -20,15 +20,15 @@ internal static class LocalExtension
     /// Counts values in range (lb, ub]
     /// </summary>
     /// <typeparam name="TValue">The type</typeparam>
-    /// <param name="enumerator">Enumerable of items</param>
+    /// <param name="values">Enumerable of items</param>
     /// <param name="lb">Lower bound</param>
     /// <param name="ub">Upper bound</param>
     /// <returns>Count of values in range</returns>
-    public static int CountInRangeLeft<TValue>(this IEnumerable<TValue> enumerator, TValue lb, TValue ub) where TValue : IComparable<TValue>
+    public static int CountInRangeLeft<TValue>(this IEnumerable<TValue> values, TValue lb, TValue ub) where TValue : IComparable<TValue>
     {
         // Lower bound is exclusive and upper bound inclusive, so adjacent ranges sharing a bound
         // never count a value twice.
-        return enumerator.Where(v => v.CompareTo(lb) > 0 && v.CompareTo(ub) <= 0).Count();
+        return values.Where(v => v.CompareTo(lb) > 0 && v.CompareTo(ub) <= 0).Count();
     }
 
     /// <summary>
@@ -173,9 +173,9 @@ public class ThermalAnalyzer : BaseAnalyzerPlugin
             return false;
         }).ForEach(sample =>
         {
-            if (!thermalMap.TryGetValue(sample.ItemId, out var t))
-                thermalMap.Add(sample.ItemId, t = new ThermalDataProcessor(sample.Data.Location));
-            t.Process(sample.Data);
+            if (!thermalMap.TryGetValue(sample.ItemId, out var processor))
+                thermalMap.Add(sample.ItemId, processor = new ThermalDataProcessor(sample.Data.Location));
+            processor.Process(sample.Data);
         });
 
         // One result per item that had at least one accepted sample; items with no samples in the
